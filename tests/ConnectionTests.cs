@@ -18,7 +18,7 @@ namespace ALNOVEL.Tests
             Assert.True(motion.Initial_Card());
             Assert.True(motion.g_basflag);
             c.Use(s => s.Inputs[3] = true);
-            Line.Until(() => motion.IO_Reselt[3], 2);
+            Line.Until(() => motion.IO_Reselt[3]);
             c.Use(s => s.Inputs[3] = false);
             motion.Close_Card();
             Assert.Equal(0, (int)motion.g_handle);

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using ALNOVEL;
@@ -50,5 +51,10 @@ namespace ALNOVEL.Tests
         }
 
         public static bool Out(Motion m, int output) => zmcaux.Controller(m.IP_Address).Use(s => s.Outputs[output]);
+
+        // The outputs as a string of '1' and '0', in the order given.
+        public static string Outs(Motion m, params int[] outputs) => string.Concat(outputs.Select(o => Out(m, o) ? '1' : '0'));
+
+        public static float Dpos(Motion m, int axis) => zmcaux.Controller(m.IP_Address).Use(s => s.Axis(axis).Dpos);
     }
 }
