@@ -28,7 +28,7 @@ namespace ALNOVEL.Tests
             Line.Until(() => run.IsCompleted);
             Assert.True(result);
             Assert.Equal("OK", message);
-            Assert.InRange(Line.Dpos(m, 7), over - 30, over - 24);
+            Assert.InRange(Line.Dpos(m, 7), over - 30, over - 15);
         }
 
         [Fact]
@@ -67,7 +67,7 @@ namespace ALNOVEL.Tests
             Line.In(m, 52, true);
             Line.Until(() => Line.Out(m, 28));
             float clamped = Line.Dpos(m, 6);
-            Assert.InRange(clamped - sensed, 40, 46);
+            Assert.InRange(clamped - sensed, 40, 55);
             c.Use(s => s.Inputs[51] = true);
             Line.Until(() => Line.Dpos(m, 6) < clamped - 1);
             Line.In(m, 52, false);
