@@ -59,9 +59,9 @@ namespace ALNOVEL
                     // g_basflag becomes true only after the handle is open and BUS_TYPE has been
                     // read.
                     g_basflag = true;
-                    // Every successful call starts one more Scan_IO loop, and these loops never
-                    // end.
-                    Task task = new Task(Scan_IO);
+                    // Every successful call starts one Scan_IO loop, which ends when this
+                    // connection's handle is closed.
+                    Task task = new Task(handle => Scan_IO((nint)handle), g_handle);
                     task.Start();
                 }
                 else
@@ -69,13 +69,14 @@ namespace ALNOVEL
                     return false;
                 }
             }
-            return true;
+            return g_handle != 0;
         }
         public void Close_Card()
         {
             //断开卡连接
             zmcaux.ZAux_Close(g_handle);
-            // Zeroing the handle lets the next Initial_Card see that no connection is open.
+            // Zeroing the handle lets the next Initial_Card see that no connection is open, and
+            // ends the Scan_IO loop of this connection.
             g_handle = 0;
         }
 
@@ -371,9 +372,10 @@ namespace ALNOVEL
                 {
                     Thread.Sleep(30);
                     zmcaux.ZAux_Direct_GetAxisStatus(g_handle, m_axisnum, ref iAxisState[0]);
-                    // Waits for axis status to equal exactly 64. If any other status bit is set as
-                    // well, the value is not 64 and the loop keeps waiting, with no time limit.
-                    if (iAxisState[0] == 64)
+                    zmcaux.ZAux_Direct_GetIfIdle(g_handle, m_axisnum, ref iAxisState[1]);
+                    // Waits for the homing bit (64) of the axis status, whatever other bits are
+                    // set, or for the axis to be idle when homing ended before this poll.
+                    if ((iAxisState[0] & 64) != 0 || iAxisState[1] == -1)
                     {
                         break;
                     }
@@ -519,11 +521,9 @@ namespace ALNOVEL
                 zmcaux.ZAux_Direct_SetOp(g_handle, 9, 0);   //关闭底部定位夹紧气缸
                 if (IO_Reselt[41])
                 {
-                    // The return value of Home_Both, including a timeout, is not checked, and
-                    // Result is set to true afterwards.
-                    Home_Both(1, 2);
-                    Result = true;
-                    message = "OK";
+                    // Home_Both gives false when homing passes 20 s.
+                    Result = Home_Both(1, 2);
+                    message = Result ? "OK" : "底部定位回原异常，请检查感应磁簧！";
                 }
                 else
                 {
@@ -734,8 +734,8 @@ namespace ALNOVEL
         {
             try
             {
-                // Clears alarms on axes 0 to 6.
-                for (int i = 0; i < 7; i++)
+                // Clears alarms on axes 0 to 7.
+                for (int i = 0; i < 8; i++)
                 {
                     Clear_Alarm(i);
                 }
@@ -1092,11 +1092,11 @@ namespace ALNOVEL
                         Stop(7);
                     }
                     // && binds tighter than ||, so the loop exits when both sensors are on, or
-                    // when both axes are idle. Stop is also sent to axes 3 and 4 at exit.
+                    // when both axes are idle. Stop is sent to axes 6 and 7 again at exit.
                     if (sensor_XiaLiao == 1 && sensor_ShangLiao == 1 || A_State == -1 && B_State == -1)
                     {
-                        Stop(3);
-                        Stop(4);
+                        Stop(6);
+                        Stop(7);
                         break;
                     }
                 }
@@ -1685,13 +1685,13 @@ namespace ALNOVEL
             message = "OK";
         }
         /// <summary>
-        /// Runs on the task started by Initial_Card and never returns. Every IO_Reselt check in
-        /// this class reads this copy, so an input can be up to one poll cycle (10 ms plus the read
-        /// time) older than the controller's value.
+        /// Runs on the task started by Initial_Card until handle is closed. Every IO_Reselt check
+        /// in this class reads this copy, so an input can be up to one poll cycle (10 ms plus the
+        /// read time) older than the controller's value.
         /// </summary>
-        private void Scan_IO()
+        private void Scan_IO(nint handle)
         {
-            while (true)
+            while (handle == g_handle)
             {
                 //轮询IO值，将IO值对应的结果赋值给IO状态集
                 Thread.Sleep(10);    //降低CPU占用

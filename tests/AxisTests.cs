@@ -82,6 +82,13 @@ namespace ALNOVEL.Tests
             Line.Until(() => home.IsCompleted);
             Assert.Equal((0f, 0f), c.Use(s => (s.Axis(5).Dpos, s.Axis(5).Mpos)));
 
+            // A warning bit beside the homing bit.
+            c.Use(s => s.Axis(5).Status = 2);
+            c.Use(s => s.Axis(5).Dpos = 10);
+            Line.Run(() => m.Home(5));
+            c.Use(s => s.Axis(5).Status = 0);
+            Assert.Equal(0, Line.Dpos(m, 5));
+
             c.Use(s => s.Vars["Bus_TotalAxisnum"] = 0);
             c.Use(s => s.Axis(5).Dpos = s.Axis(5).Mpos = s.Axis(5).Speed = 20);
             Line.Run(() => m.Home(5));

@@ -32,7 +32,7 @@ namespace ALNOVEL.Tests
             c.Use(s => s.Vars["BUS_TYPE"] = 0);
 
             Motion motion = new Motion { IP_Address = "no address" };
-            motion.Initial_Card();
+            Assert.False(motion.Initial_Card());
             Assert.False(motion.g_basflag);
         }
 

@@ -48,6 +48,12 @@ namespace ALNOVEL.Tests
             Assert.True(result);
             Assert.Equal("OK", message);
             Assert.Equal((0f, 0f), (Line.Dpos(m, 1), Line.Dpos(m, 2)));
+
+            c.Use(s => s.Axis(1).Dpos = 1100);
+            Line.Run(() => m.DingWei_Initial(out result, out message), 30);
+            m.Stop(1);
+            Assert.False(result);
+            Assert.Equal("底部定位回原异常，请检查感应磁簧！", message);
         }
 
         [Fact]

@@ -17,7 +17,7 @@ namespace ALNOVEL.Tests
         {
             Motion m = Line.Connect(Ip);
             Controller c = zmcaux.Controller(Ip);
-            c.Use(s => s.Axis(6).Status = 8);
+            c.Use(s => s.Axis(6).Status = s.Axis(7).Status = 8);
             m.Set_Output(8, 1);
             m.Set_Output(62, 1);
 
@@ -26,6 +26,7 @@ namespace ALNOVEL.Tests
             Assert.True(result);
             Assert.Equal("OK", message);
             Assert.Equal(0, m.Axis_Status(6));
+            Assert.Equal(0, m.Axis_Status(7));
             Assert.Equal(1, c.Use(s => s.Axis(6).Enable));
             Assert.False(Line.Out(m, 8));
             Assert.False(Line.Out(m, 62));

@@ -84,6 +84,7 @@ namespace ALNOVEL.Tests
         {
             c.Use(s => s.Inputs[52] = s.Inputs[53] = false);
             c.Use(s => s.Axis(6).Dpos = s.Axis(7).Dpos = 0);
+            m.Vmove(3, 1);
             bool result = false;
             string message = null;
             Task run = Line.Start(() => m.NG_XiaLiaoJi_TiQianShangSheng(out result, out message));
@@ -97,6 +98,8 @@ namespace ALNOVEL.Tests
             Assert.Equal("OK", message);
             Assert.True(c.Use(s => s.Axis(7).Idle));
             Assert.True(Line.Dpos(m, 6) < 369 && Line.Dpos(m, 7) < 395);
+            Assert.False(c.Use(s => s.Axis(3).Idle));
+            m.Stop(3);
         }
     }
 }
