@@ -82,11 +82,10 @@ namespace ALNOVEL
 
         public void EtherCat_Init()
         {
-            int iRet;
             StringBuilder rec = new StringBuilder(10 * 1024);
             // Asks the controller program to run Ecat_Init as task 1. The reply text and the
             // return code are not checked.
-            iRet = zmcaux.ZAux_Execute(g_handle, "RUNTASK 1,Ecat_Init", rec, 0);
+            zmcaux.ZAux_Execute(g_handle, "RUNTASK 1,Ecat_Init", rec, 0);
         }
 
         /// <summary>
@@ -115,13 +114,12 @@ namespace ALNOVEL
             float config = 0;
             // Bus_TotalAxisnum is the controller's axis count. Axes at or above that count are not
             // queried.
-            int retsult = zmcaux.ZAux_Direct_GetUserVar(g_handle, "Bus_TotalAxisnum", ref config);
+            zmcaux.ZAux_Direct_GetUserVar(g_handle, "Bus_TotalAxisnum", ref config);
 
             if (m_axisnum < config)
             {
-                int axisnum = (int)m_axisnum;
-                int getRT = zmcaux.ZAux_Direct_GetMpos(g_handle,
-                                                    axisnum, ref currentPosition);
+                zmcaux.ZAux_Direct_GetMpos(g_handle,
+                                                    m_axisnum, ref currentPosition);
             }
             // Returns 0 when the axis number is at or above Bus_TotalAxisnum, or when the read
             // leaves the value unchanged.
