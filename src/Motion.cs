@@ -111,12 +111,12 @@ namespace ALNOVEL
         public float GetMpos(int m_axisnum)
         {
             float currentPosition = 0;
-            float config = 0;
+            float totalAxisnum = 0;
             // Bus_TotalAxisnum is the controller's axis count. Axes at or above that count are not
             // queried.
-            zmcaux.ZAux_Direct_GetUserVar(g_handle, "Bus_TotalAxisnum", ref config);
+            zmcaux.ZAux_Direct_GetUserVar(g_handle, "Bus_TotalAxisnum", ref totalAxisnum);
 
-            if (m_axisnum < config)
+            if (m_axisnum < totalAxisnum)
             {
                 zmcaux.ZAux_Direct_GetMpos(g_handle,
                                                     m_axisnum, ref currentPosition);
@@ -144,9 +144,9 @@ namespace ALNOVEL
         /// <returns></returns>            IO状态字符串
         public char[] GetInput_IO()
         {
-            string aa = "";
+            string strIO = "";
             string[] vs_Inputs = new string[10];
-            string[] vs_Needs = new string[10];
+            string[] vs_Binary = new string[10];
             Byte[] readData = new Byte[10];
 
             // Reads inputs 0 to 79 into 10 bytes, 8 inputs per byte, so readData[k] holds inputs
@@ -157,11 +157,11 @@ namespace ALNOVEL
                 // PadLeft keeps every byte at exactly 8 characters, so each byte fills a fixed
                 // slot and the character index always equals the input number. For example, 5
                 // becomes "00000101".
-                vs_Needs[i] = System.Convert.ToString(readData[i], 2).PadLeft(8, '0');
+                vs_Binary[i] = System.Convert.ToString(readData[i], 2).PadLeft(8, '0');
             }
             for (int i = 0; i < 10; i++)
             {
-                char[] chars = vs_Needs[i].ToCharArray();
+                char[] chars = vs_Binary[i].ToCharArray();
                 // Convert.ToString puts the highest bit first, so reversing puts bit 0 first. For
                 // example, "00000101" becomes "10100000", which means inputs k*8 and k*8+2 are on.
                 Array.Reverse(chars);
@@ -169,11 +169,11 @@ namespace ALNOVEL
             }
             for (int j = 0; j < 10; j++)
             {
-                aa += vs_Inputs[j];
+                strIO += vs_Inputs[j];
             }
             // Always 80 characters of '0' or '1'. Character i is input i, which is the layout
             // Scan_IO copies into IO_Reselt.
-            return aa.ToCharArray();
+            return strIO.ToCharArray();
 
         }
 
@@ -183,9 +183,9 @@ namespace ALNOVEL
         /// <returns></returns>            IO状态字符串
         public char[] GetOutput_IO()
         {
-            string aa = "";
-            string[] vs_Inputs = new string[8];
-            string[] vs_Needs = new string[8];
+            string strIO = "";
+            string[] vs_Outputs = new string[8];
+            string[] vs_Binary = new string[8];
             Byte[] readData = new Byte[8];
 
             // Reads outputs 0 to 63 into 8 bytes. The bit order and the reversal below follow
@@ -193,19 +193,19 @@ namespace ALNOVEL
             zmcaux.ZAux_GetModbusOut(g_handle, 0, 63, readData);
             for (int i = 0; i < readData.Length; i++)
             {
-                vs_Needs[i] = System.Convert.ToString(readData[i], 2).PadLeft(8, '0');
+                vs_Binary[i] = System.Convert.ToString(readData[i], 2).PadLeft(8, '0');
             }
             for (int i = 0; i < 8; i++)
             {
-                char[] chars = vs_Needs[i].ToCharArray();
+                char[] chars = vs_Binary[i].ToCharArray();
                 Array.Reverse(chars);
-                vs_Inputs[i] = new string(chars);
+                vs_Outputs[i] = new string(chars);
             }
             for (int j = 0; j < 8; j++)
             {
-                aa += vs_Inputs[j];
+                strIO += vs_Outputs[j];
             }
-            return aa.ToCharArray();
+            return strIO.ToCharArray();
 
         }
 
@@ -352,10 +352,10 @@ namespace ALNOVEL
         {
             // Axes at or above Bus_TotalAxisnum skip the datum search and only have their
             // positions set to 0.
-            float config = 0;
-            zmcaux.ZAux_Direct_GetUserVar(g_handle, "Bus_TotalAxisnum", ref config);
+            float totalAxisnum = 0;
+            zmcaux.ZAux_Direct_GetUserVar(g_handle, "Bus_TotalAxisnum", ref totalAxisnum);
             //方便测试
-            if (m_axisnum < config)
+            if (m_axisnum < totalAxisnum)
             {
                 int[] iAxisState = new int[2];
 
@@ -435,14 +435,14 @@ namespace ALNOVEL
             // The 300 ms pause comes before the timer starts, so the total allowed is about 20.3 s
             // from the datum start.
             Thread.Sleep(300);
-            DateTime btn_now = DateTime.Now;
+            DateTime dateTime = DateTime.Now;
             while (true)
             {
                 Thread.Sleep(50);
                 zmcaux.ZAux_Direct_GetIfIdle(g_handle, m_axisnum_1, ref iAxisState[0]);
                 zmcaux.ZAux_Direct_GetIfIdle(g_handle, m_axisnum_2, ref iAxisState[1]);
                 //超过20s为超时
-                if (btn_now.AddMilliseconds(19999) < DateTime.Now)
+                if (dateTime.AddMilliseconds(19999) < DateTime.Now)
                 {
                     return false;
                 }
@@ -1162,11 +1162,11 @@ namespace ALNOVEL
                 Thread.Sleep(400);
                 //打开皮带
                 zmcaux.ZAux_Direct_SetOp(g_handle, 24, 1);
-                DateTime btn_now = DateTime.Now;
+                DateTime dateTime = DateTime.Now;
                 while (true)
                 {
                     //超过10s为超时
-                    if (btn_now.AddMilliseconds(9999) < DateTime.Now)
+                    if (dateTime.AddMilliseconds(9999) < DateTime.Now)
                     {
                         if (!IO_Reselt[6])
                         {
